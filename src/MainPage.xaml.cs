@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Diagnostics;
 using System.Windows.Threading;
 using System.IO;
@@ -24,7 +22,6 @@ using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework;
 using System.Windows.Navigation;
-using Microsoft.Phone.Tasks;
 using System.ComponentModel;
 
 
@@ -191,6 +188,7 @@ namespace CameraEnhanced
                 cam.CaptureCompleted += cam_CaptureCompleted;
                 cam.CaptureImageAvailable += cam_CaptureImageAvailable;
                 cam.CaptureThumbnailAvailable += cam_CaptureThumbnailAvailable;
+                cam.AutoFocusCompleted += cam_AutoFocusCompleted;
 
                 // Add an event handler for displaying focus brackets.
                 viewfinderCanvas.Tap += focus_Tapped;
@@ -674,6 +672,10 @@ namespace CameraEnhanced
                     if (cam.IsFocusAtPointSupported == true)
                     {
                         cam.FocusAtPoint(focusXPercentage, focusYPercentage);
+                        Dispatcher.BeginInvoke(delegate()
+                        {
+                            txtDebug.Text = string.Format("对焦点: {0:N2} , {1:N2}", focusXPercentage, focusYPercentage);
+                        });
                     }
                     else
                     {
@@ -682,11 +684,6 @@ namespace CameraEnhanced
                             txtDebug.Text = "你的相机不支持触摸对焦.";
                         });
                     }
-
-                    Dispatcher.BeginInvoke(delegate()
-                    {
-                        txtDebug.Text = string.Format("对焦点: {0:N2} , {1:N2}", focusXPercentage, focusYPercentage);
-                    });
 
                     // The shot waits for the face delay setting, or 1 second when none is stored.
                     // Tap focus and face detection both take this path.

@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using System.Windows.Resources;
-using Microsoft.Phone.Tasks;
 using Microsoft.Xna.Framework.Media;
 using System.Collections.ObjectModel;
-using Microsoft.Phone.UserData;
 using System.ComponentModel;
 
 namespace CameraEnhanced

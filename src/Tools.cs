@@ -46,8 +46,8 @@ namespace CameraEnhanced
                 new dataSenconds(){data=15,index=10,displaydata="15秒"},
                 new dataSenconds(){data=20,index=11,displaydata="20秒"},
                 new dataSenconds(){data=30,index=12,displaydata="30秒"},
-                new dataSenconds(){data=45,index=12,displaydata="45秒"},
-                new dataSenconds(){data=60,index=13,displaydata="1分钟"}
+                new dataSenconds(){data=45,index=13,displaydata="45秒"},
+                new dataSenconds(){data=60,index=14,displaydata="1分钟"}
             };
         }
 
