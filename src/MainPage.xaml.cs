@@ -721,6 +721,8 @@ namespace CameraEnhanced
         private void startTrack()
         {
             pumpARGBFrames = true;
+            // A thread that ended after a face left the event reset; the new one starts signalled.
+            pauseFramesEvent.Set();
             ARGBFramesThread = new Thread(PumpARGBFrames);
             ARGBFramesThread.Start();
             Dispatcher.BeginInvoke(delegate()

@@ -270,13 +270,14 @@ namespace PhoneStandIn
             return answer;
         }
 
-        /// <summary>Waits until the UI thread and the devices have nothing left to do, or a message box waits for its answer.</summary>
+        /// <summary>Waits until the UI thread, the devices and the thread pool have nothing left to do, or a
+        /// message box waits for its answer.</summary>
         void WaitIdle()
         {
             for (int calm = 0; calm < 3;)
             {
                 Thread.Sleep(10);
-                calm = Closed || Volatile.Read(ref openMessages) > 0 || dispatcher.Idle && Volatile.Read(ref DeviceWork) == 0 ? calm + 1 : 0;
+                calm = Closed || Volatile.Read(ref openMessages) > 0 || dispatcher.Idle && Volatile.Read(ref DeviceWork) == 0 && ThreadPool.PendingWorkItemCount == 0 ? calm + 1 : 0;
             }
         }
 

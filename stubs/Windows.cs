@@ -219,6 +219,7 @@ namespace System.Windows.Threading
 
         internal void Run()
         {
+            SynchronizationContext.SetSynchronizationContext(new Context(this));
             foreach (var a in queue.GetConsumingEnumerable())
             {
                 try { a(); }
@@ -228,6 +229,14 @@ namespace System.Windows.Threading
         }
 
         internal void Stop() => queue.CompleteAdding();
+
+        /// <summary>Work posted to the UI thread's context (a BackgroundWorker's completion) goes to the dispatcher.</summary>
+        sealed class Context : SynchronizationContext
+        {
+            readonly Dispatcher dispatcher;
+            public Context(Dispatcher dispatcher) { this.dispatcher = dispatcher; }
+            public override void Post(SendOrPostCallback d, object state) => dispatcher.BeginInvoke(() => d(state));
+        }
     }
 
     public class DispatcherTimer

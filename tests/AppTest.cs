@@ -25,8 +25,18 @@ namespace CameraEnhanced.Tests
         {
             Environment.SetEnvironmentVariable("PHONE_PICTURES", Pictures);
             if (Directory.Exists(Pictures)) Directory.Delete(Pictures, true);
-            using (var store = IsolatedStorageFile.GetUserStoreForApplication()) store.Remove();
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication()) Empty(store, "");
             Start();
+        }
+
+        static void Empty(IsolatedStorageFile store, string folder)
+        {
+            foreach (string name in store.GetFileNames(folder + "*")) store.DeleteFile(folder + name);
+            foreach (string name in store.GetDirectoryNames(folder + "*"))
+            {
+                Empty(store, folder + name + "/");
+                store.DeleteDirectory(folder + name);
+            }
         }
 
         protected void Start()
@@ -76,7 +86,8 @@ namespace CameraEnhanced.Tests
         public void Dispose()
         {
             phone.Close();
-            Assert.DoesNotContain("unhandled exception", phone.Log);
+            string log = phone.Log;
+            Assert.True(!log.Contains("unhandled exception"), log.Substring(Math.Max(0, log.IndexOf("unhandled exception"))));
         }
     }
 }
