@@ -32,16 +32,13 @@ namespace Microsoft.Devices
     /// <summary>What the camera sees: an even mid-grey, or a binary PGM (P5) picture.</summary>
     internal static class Scene
     {
-        static int width, height;
-        static byte[] pixels;
+        /// <summary>Replaced whole, so that a frame is never read from two scenes.</summary>
+        sealed record Picture(int Width, int Height, byte[] Pixels);
+
+        static Picture current;
         static Scene() => Reset();
 
-        internal static void Reset()
-        {
-            width = 640;
-            height = 480;
-            pixels = Enumerable.Repeat((byte)128, width * height).ToArray();
-        }
+        internal static void Reset() => current = new Picture(640, 480, Enumerable.Repeat((byte)128, 640 * 480).ToArray());
 
         internal static void Load(string file)
         {
@@ -56,18 +53,18 @@ namespace Microsoft.Devices
                 fields.Add(Encoding.ASCII.GetString(data, start, at - start));
             }
             if (fields[0] != "P5" || fields[3] != "255") throw new InvalidDataException("not an 8-bit binary PGM (P5) file");
-            width = int.Parse(fields[1]);
-            height = int.Parse(fields[2]);
-            pixels = data.Skip(at + 1).Take(width * height).ToArray();
+            int width = int.Parse(fields[1]), height = int.Parse(fields[2]);
+            current = new Picture(width, height, data.Skip(at + 1).Take(width * height).ToArray());
         }
 
         /// <summary>The scene scaled to the given size (nearest pixel).</summary>
         internal static byte[] Scaled(int w, int h)
         {
+            var scene = current;
             var result = new byte[w * h];
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
-                    result[y * w + x] = pixels[(y * height / h) * width + x * width / w];
+                    result[y * w + x] = scene.Pixels[(y * scene.Height / h) * scene.Width + x * scene.Width / w];
             return result;
         }
 
