@@ -87,17 +87,11 @@ namespace System.Windows.Controls
         public ElementCollection<object> Items { get; }
         public IEnumerable ItemsSource { get; set; }
         public DataTemplate ItemTemplate { get; set; }
-        public ItemsPanelTemplate ItemsPanel { get; set; }
         internal IList<object> View => ItemsSource != null ? ItemsSource.Cast<object>().ToList() : Items;
         internal override IEnumerable<UIElement> LogicalChildren => Items.OfType<UIElement>();
     }
 
-    public class SelectionChangedEventArgs : RoutedEventArgs
-    {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems) { RemovedItems = removedItems; AddedItems = addedItems; }
-        public IList AddedItems { get; }
-        public IList RemovedItems { get; }
-    }
+    public class SelectionChangedEventArgs : RoutedEventArgs { }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 
@@ -114,9 +108,8 @@ namespace System.Windows.Controls
             {
                 if (value < -1 || value >= View.Count) throw new ArgumentOutOfRangeException(nameof(value));
                 if (value == selectedIndex) return;
-                object removed = SelectedItem;
                 selectedIndex = value;
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(removed == null ? new object[0] : new[] { removed }, SelectedItem == null ? new object[0] : new[] { SelectedItem }));
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
             }
         }
     }
@@ -137,8 +130,7 @@ namespace System.Windows.Media
 
     public class FontFamily
     {
-        public FontFamily(string familyName) { Source = familyName; }
-        public string Source { get; }
+        public FontFamily(string familyName) { }
     }
 
     public class Transform : DependencyObject { }
@@ -168,8 +160,7 @@ namespace System.Windows.Media
 
     public class SolidColorBrush : Brush
     {
-        public SolidColorBrush(string color) { Color = color; }
-        public string Color { get; }
+        public SolidColorBrush(string color) { }
     }
 
     /// <summary>Shows what the camera sees; setting a camera as its source starts the camera.</summary>

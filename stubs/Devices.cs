@@ -18,9 +18,8 @@ namespace Microsoft.Devices
 
     public class CameraOperationCompletedEventArgs : EventArgs
     {
-        public CameraOperationCompletedEventArgs(bool succeeded, Exception exception) { Succeeded = succeeded; Exception = exception; }
+        public CameraOperationCompletedEventArgs(bool succeeded) { Succeeded = succeeded; }
         public bool Succeeded { get; }
-        public Exception Exception { get; }
     }
 
     public sealed class ContentReadyEventArgs : EventArgs
@@ -122,7 +121,7 @@ namespace Microsoft.Devices
         }
 
         /// <summary>Focusing takes a while; the phone does not wait for it before the next command.</summary>
-        public void Focus() => Later(() => AutoFocusCompleted?.Invoke(this, new CameraOperationCompletedEventArgs(true, null)), 300, false);
+        public void Focus() => Later(() => AutoFocusCompleted?.Invoke(this, new CameraOperationCompletedEventArgs(true)), 300, false);
         public void FocusAtPoint(double x, double y) => Focus();
         public void CancelFocus() { }
 
@@ -146,7 +145,7 @@ namespace Microsoft.Devices
                 {
                     lock (sync) capturing = false;
                 }
-                CaptureCompleted?.Invoke(this, new CameraOperationCompletedEventArgs(true, null));
+                CaptureCompleted?.Invoke(this, new CameraOperationCompletedEventArgs(true));
             });
         }
 
@@ -163,7 +162,7 @@ namespace Microsoft.Devices
 
         public void Dispose() => disposed = true;
 
-        internal void Start() => Later(() => Initialized?.Invoke(this, new CameraOperationCompletedEventArgs(true, null)));
+        internal void Start() => Later(() => Initialized?.Invoke(this, new CameraOperationCompletedEventArgs(true)));
 
         /// <summary>Camera events come off the UI thread, a little later, as on the phone.</summary>
         static void Later(Action raise, int milliseconds = 30, bool awaited = true)

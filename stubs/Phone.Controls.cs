@@ -169,8 +169,6 @@ namespace Microsoft.Phone.Controls
     public class ListPicker : Selector
     {
         public object Header { get; set; }
-        public DataTemplate HeaderTemplate { get; set; }
-        public DataTemplate FullModeItemTemplate { get; set; }
     }
 
     public class GestureEventArgs : EventArgs { }
@@ -179,7 +177,6 @@ namespace Microsoft.Phone.Controls
     {
         internal DragDeltaGestureEventArgs(double horizontalChange) { HorizontalChange = horizontalChange; }
         public double HorizontalChange { get; }
-        public double VerticalChange { get; }
     }
 
     public class GestureListener : DependencyObject
@@ -262,8 +259,7 @@ namespace Microsoft.Phone.Shell
 
     public class ApplicationBarIconButton : ApplicationBarMenuItem
     {
-        public ApplicationBarIconButton(Uri iconUri) { IconUri = iconUri; }
-        public Uri IconUri { get; set; }
+        public ApplicationBarIconButton(Uri iconUri) { }
     }
 
     public class ApplicationBar

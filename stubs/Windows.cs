@@ -78,7 +78,6 @@ namespace System.Windows
         public double Width { get; set; } = double.NaN;
         public double Height { get; set; } = double.NaN;
         public Thickness Margin { get; set; }
-        public Style Style { get; set; }
         public ResourceDictionary Resources { get; } = new ResourceDictionary();
         public DependencyObject Parent { get; internal set; }
         public event RoutedEventHandler Loaded;
@@ -192,7 +191,6 @@ namespace System.Windows.Input
     {
         readonly Point position;
         internal GestureEventArgs(Point position) { this.position = position; }
-        public bool Handled { get; set; }
         public Point GetPosition(UIElement relativeTo) => position;
     }
 }
