@@ -124,8 +124,6 @@ namespace System.Windows.Shapes
 
 namespace System.Windows.Media
 {
-    using System.IO;
-    using System.Linq;
     using PhoneStandIn;
 
     public class FontFamily

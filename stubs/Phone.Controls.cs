@@ -58,7 +58,6 @@ namespace Microsoft.Phone.Controls
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
-    using System.IO;
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
