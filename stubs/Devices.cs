@@ -187,8 +187,7 @@ namespace Microsoft.Devices
 
         internal static void Press(string key)
         {
-            var handler = key == "half" ? ShutterKeyHalfPressed : key == "full" ? ShutterKeyPressed : key == "release" ? ShutterKeyReleased : throw new ArgumentException("key half | full | release | back");
-            handler?.Invoke(null, EventArgs.Empty);
+            (key == "half" ? ShutterKeyHalfPressed : key == "full" ? ShutterKeyPressed : ShutterKeyReleased)?.Invoke(null, EventArgs.Empty);
         }
     }
 }

@@ -134,6 +134,7 @@ namespace PhoneStandIn
                 case "select":
                     var list = (Selector)Find(page, words[1]);
                     int index = int.Parse(words[2]);
+                    if (index < -1 || index >= list.View.Count) throw new ArgumentException("no item " + index + " in " + words[1]);
                     return () => list.SelectedIndex = index;
                 case "drag":
                     var dragged = Find(page, words[1]);
@@ -146,6 +147,7 @@ namespace PhoneStandIn
                     return (item ?? throw new ArgumentException("no app bar item " + text)).OnClick;
                 case "key":
                     if (words[1] == "back") return frame.BackKey;
+                    if (!new[] { "half", "full", "release" }.Contains(words[1])) throw new ArgumentException("key half | full | release | back");
                     return () => CameraButtons.Press(words[1]);
                 case "rotate":
                     var orientation = (PageOrientation)Enum.Parse(typeof(PageOrientation), words[1]);
