@@ -182,7 +182,9 @@ namespace CameraEnhanced
             if ((Camera.IsCameraTypeSupported(CameraType.Primary) || Camera.IsCameraTypeSupported(CameraType.FrontFacing)) == true)
             {
 
-                // Create an instance of a PhotoCamera object.
+                // Create an instance of a PhotoCamera object. The one it replaces, also the page's
+                // first, is released.
+                cam.Dispose();
                 cam = new PhotoCamera(cameraType);
                 cam.Initialized += cam_Initialized;
                 cam.CaptureCompleted += cam_CaptureCompleted;
@@ -277,11 +279,7 @@ namespace CameraEnhanced
         string imagefile;
         void cam_CaptureImageAvailable(object sender, ContentReadyEventArgs e)
         {
-            // The name is the current UTC file time. The full image is saved as "large"+name and
-            // the thumbnail as "thumb"+name. cam_CaptureThumbnailAvailable builds its name from
-            // imagefile, so both files of one shot share a name only if this handler runs first
-            // for that shot.
-            imagefile = DateTime.Now.ToFileTimeUtc() + ".jpg";
+            // The full image is saved as "large"+imagefile, the name CapturePhoto gave the shot.
             string thumbfile = "large" + imagefile;
             Deployment.Current.Dispatcher.BeginInvoke(delegate()
             {
@@ -325,7 +323,7 @@ namespace CameraEnhanced
         /// <param name="e"></param>
         public void cam_CaptureThumbnailAvailable(object sender, ContentReadyEventArgs e)
         {
-            // Uses the name set by the latest cam_CaptureImageAvailable.
+            // Uses the name CapturePhoto gave the shot, whichever of its two images comes first.
             string fileName = "thumb" + imagefile;
             try
             {
@@ -361,6 +359,7 @@ namespace CameraEnhanced
             {
                 Stream stream = TitleContainer.OpenStream(sound);
                 _cameraShutterSound = SoundEffect.FromStream(stream);
+                stream.Close();
                 // XNA sound in a Silverlight app needs FrameworkDispatcher.Update to run before
                 // Play.
                 FrameworkDispatcher.Update();
@@ -427,6 +426,7 @@ namespace CameraEnhanced
                                 image.Source = bmp;
                             }
                         }
+                        isoStore.Dispose();
                     });
                 }
             }
@@ -458,6 +458,7 @@ namespace CameraEnhanced
 
                         }
                     }
+                    isoStore.Dispose();
                 });
             }
         }
@@ -564,13 +565,21 @@ namespace CameraEnhanced
                 {
                     // cam may have been replaced by a front/rear switch since the buffer was
                     // sized. The camera is re-read and the buffer rebuilt to its preview size
-                    // before the retry.
-                    pc = cam;
-                    previewSize = cam.PreviewResolution;
-                    frameBitmap = new ImageGray((int)previewSize.Width, (int)cam.PreviewResolution.Height);
-                    if (pumpARGBFrames)
+                    // before the retry. A camera that fails again, released by a navigation or
+                    // not initialized yet, stops the tracking.
+                    try
                     {
-                        pc.GetPreviewBufferY(frameBitmap.Buffer);
+                        pc = cam;
+                        previewSize = cam.PreviewResolution;
+                        frameBitmap = new ImageGray((int)previewSize.Width, (int)cam.PreviewResolution.Height);
+                        if (pumpARGBFrames)
+                        {
+                            pc.GetPreviewBufferY(frameBitmap.Buffer);
+                        }
+                    }
+                    catch
+                    {
+                        pumpARGBFrames = false;
                     }
                 }
 
@@ -850,14 +859,21 @@ namespace CameraEnhanced
         /// </summary>
         private void CapturePhoto() 
         {
-            // Exceptions from CaptureImage are dropped here, so the catch blocks of callers never
-            // see capture failures.
+            // The name is the current UTC file time; both files of the shot take it. Exceptions
+            // from CaptureImage stop here, so the catch blocks of callers never see capture
+            // failures. No completion follows a failed capture, so the controls come back here.
+            imagefile = DateTime.Now.ToFileTimeUtc() + ".jpg";
             try
             {
               cam.CaptureImage();
             }
-            catch { 
-            
+            catch (Exception captureError)
+            {
+                Deployment.Current.Dispatcher.BeginInvoke(delegate()
+                {
+                    updateButtonOn();
+                    txtDebug.Text = captureError.Message;
+                });
             }
 
         }
@@ -902,8 +918,9 @@ namespace CameraEnhanced
             // bursts and countdowns.
             pumpARGBFrames = false;
             ButtonList.Opacity = 1;
-            SizeButtonPlus.IsEnabled = true;
-            SizeButtonMinus.IsEnabled = true;
+            // A size button stays disabled at its end of the sizes, as the size buttons leave it.
+            SizeButtonPlus.IsEnabled = currentResIndex < cam.AvailableResolutions.Count() - 1;
+            SizeButtonMinus.IsEnabled = currentResIndex > 0;
             FlashButton.IsEnabled = true;
             canshuPanel.Visibility = Visibility.Visible;
             isShuterFuntion = true;
@@ -1411,6 +1428,7 @@ namespace CameraEnhanced
             // Bursts always turn the flash off. The first shot is taken here and
             // cam_CaptureCompleted takes the rest.
             cam.FlashMode = FlashMode.Off;
+            flashimage.Source = imagesource("noflash.png");
             pumpARGBFrames = false;
             updateButtonOff();
             savedCounter = 0;//清空计数

@@ -163,7 +163,15 @@ namespace CameraEnhanced
                 prog.IsVisible = true;
                 ApplicationBar.IsVisible = false;
 
-                file.exportOneAlbum("one");
+                // A failed export shows its error, and the bar and the indicator come back.
+                try
+                {
+                    file.exportOneAlbum("one");
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
                 prog.IsVisible = false;
                 ApplicationBar.IsVisible = true;
             }
@@ -227,16 +235,23 @@ namespace CameraEnhanced
                 prog.IsVisible = true;
 
                 // With nothing checked, nothing is exported but the message still appears. Checks
-                // are kept after saving.
-                foreach (ItemViewImages index in dataSource)
+                // are kept after saving. A failed export shows its error instead.
+                try
                 {
-                    if (index.isCheck)
+                    foreach (ItemViewImages index in dataSource)
                     {
+                        if (index.isCheck)
+                        {
                         
-                        file.exportonePicture(index.Text);
+                            file.exportonePicture(index.Text);
+                        }
                     }
+                    MessageBox.Show("成功保存到系统相册中");
                 }
-                MessageBox.Show("成功保存到系统相册中");
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
                 prog.IsVisible = false;
 
         }

@@ -14,6 +14,7 @@ namespace CameraEnhanced
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.ComponentModel;
+    using System.Globalization;
     using System.IO;
     using System.IO.IsolatedStorage;
     using System.Linq;
@@ -289,8 +290,16 @@ namespace CameraEnhanced
             prog.IsVisible = true;
             ApplicationBar.IsVisible = false;
 
-            // Runs on the UI thread and returns only after every large* file has been exported.
-            file.exportOneAlbum("one");
+            // Runs on the UI thread and returns only after every large* file has been exported. A
+            // failed export shows its error.
+            try
+            {
+                file.exportOneAlbum("one");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
 
             prog.IsVisible = false;
             ApplicationBar.IsVisible = true;
@@ -425,7 +434,7 @@ namespace CameraEnhanced
         
         /// <summary>
         /// Exports every large*.jpg in the root. An exception from one export leaves the loop, so
-        /// no message is shown.
+        /// no success message is shown; it reaches the caller.
         /// </summary>
         public static void exportOneAlbum(string Albumname)
         {
@@ -467,11 +476,17 @@ namespace CameraEnhanced
             
             MediaLibrary library = new MediaLibrary();
 
-            //Adds photo into Pictures
-            library.SavePicture(name, isoFileStream);
-
-            isoFileStream.Close();
-            isoFile.Dispose();
+            // The stream and the store are closed also when the library refuses the picture.
+            try
+            {
+                //Adds photo into Pictures
+                library.SavePicture(name, isoFileStream);
+            }
+            finally
+            {
+                isoFileStream.Close();
+                isoFile.Dispose();
+            }
         }
 
         /// <summary>
@@ -556,11 +571,11 @@ namespace CameraEnhanced
             string _Time = date.Substring(11, 9).Trim();
             string _Zone = date.Substring(20, 5).Trim();
             string _Year = date.Substring(25, 5).Trim();
-            string _Combine = string.Format("{0}-{1}-{2} {3}", _Date, _Month, _Year, _Time);
+            string _Combine = string.Format("{0}-{1}-{2} {3} {4}", _Date, _Month, _Year, _Time, _Zone);
 
-            // The rebuilt "day-month-year time" string is parsed under the current culture, then
-            // converted with ToLocalTime.
-            DateTime dt = DateTime.Parse(_Combine).ToLocalTime();
+            // The rebuilt "day-month-year time zone" string is parsed under the invariant culture,
+            // whose month names are English, then converted with ToLocalTime.
+            DateTime dt = DateTime.Parse(_Combine, CultureInfo.InvariantCulture).ToLocalTime();
 
             return dt;
         }
@@ -583,6 +598,7 @@ namespace CameraEnhanced
             IsolatedStorageFile isFile = IsolatedStorageFile.GetUserStoreForApplication();
             string[] albums = isFile.GetDirectoryNames();
             albums = isFile.GetDirectoryNames();
+            isFile.Dispose();
             if (albums.Length > 0)
             {
                 foreach (var album in albums)
@@ -642,6 +658,7 @@ namespace CameraEnhanced
                 		isoStore.Dispose();
                 	}
                 }
+                isFile.Dispose();
             }
             catch
             {
@@ -655,10 +672,10 @@ namespace CameraEnhanced
         }
         
         /// <summary>
-        /// Collects the file names in the directory and in its "thumb" subfolder, and hands every
-        /// name missing from either list to deleteonepicture. Example: "a.jpg" and "b.jpg" at the
-        /// top with only "a.jpg" under thumb passes "b.jpg". A failed listing puts the placeholder
-        /// "empty.jpg" into that list.
+        /// Collects the file names in the directory and in its "thumb" subfolder, and deletes every
+        /// name missing from either list from both. Example: "a.jpg" and "b.jpg" at the top with
+        /// only "a.jpg" under thumb deletes the album's "b.jpg". A failed listing puts the
+        /// placeholder "empty.jpg" into that list.
         /// </summary>
         public static void consistencyCheck(string albumname)
         {
@@ -703,10 +720,15 @@ namespace CameraEnhanced
                         {
                             // on of the file is missing
                             // deleting corressponding file		
-                            deleteonepicture(albumname, _file);
+                            DeleteFile(Path.Combine(albumname, _file));
+                            DeleteFile(Path.Combine(albumname + "\\thumb", _file));
                         }
                     }
                 }
+            }
+            else
+            {
+                isoStore.Dispose();
             }
         }
     }

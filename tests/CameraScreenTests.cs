@@ -150,6 +150,13 @@ namespace CameraEnhanced.Tests
             WaitFor("未发现面部");
             Do("key back");
             WaitFor("停止拍摄");
+
+            // Leaving the screen while tracking releases the camera; the tracking stops, the app runs on.
+            Do("tap 笑脸拍");
+            WaitFor("未发现面部");
+            Assert.Contains("navigated to /PhotoListView.xaml", Do("tap image"));
+            Do("wait 0.3");
+            Assert.False(phone.Closed);
         }
 
         /// <summary>A bright oval (a lit face) on a dark ground, as a binary PGM file.</summary>

@@ -63,15 +63,20 @@ namespace CameraEnhanced.Tests
         [Fact]
         public void ConsistencyChecksDeleteThePicturesMissingFromAnAlbumsThumbnails()
         {
-            // Shared is not checked; x has no thumbnail folder, so its picture goes.
-            Write("thumb1.jpg", "large1.jpg", "thumb3.jpg", "large3.jpg", "Shared/thumb1.jpg", "x/thumb3.jpg");
+            // Shared is not checked; x has no thumbnail folder, so its picture goes, and the same
+            // names at the root stay.
+            Write("thumb3.jpg", "large3.jpg", "Shared/thumb3.jpg", "x/thumb3.jpg");
             file.CheckAllAlbum();
-            Assert.Equal(new[] { "large1.jpg", "thumb1.jpg" }, Stored("*.jpg"));
+            Assert.Equal(new[] { "large3.jpg", "thumb3.jpg" }, Stored("*.jpg"));
+            Assert.Single(Stored("Shared/*.jpg"));
+            Assert.Empty(Stored("x/*.jpg"));
 
-            // The album's thumbnail folder is album\thumb, as the phone names it.
-            Write("thumb2.jpg", "large2.jpg", "all/thumb1.jpg", "all/thumb2.jpg", "all\\thumb/thumb2.jpg");
+            // The album's thumbnail folder is album\thumb, as the phone names it; a thumbnail
+            // without its picture goes too.
+            Write("all/thumb1.jpg", "all/thumb2.jpg", "all\\thumb/thumb2.jpg", "all\\thumb/thumb4.jpg");
             file.consistencyCheck("all");
-            Assert.Equal(new[] { "large2.jpg", "thumb2.jpg" }, Stored("*.jpg"));
+            Assert.Equal(new[] { "thumb2.jpg" }, Stored("all/*.jpg"));
+            Assert.Equal(new[] { "thumb2.jpg" }, Stored("all\\thumb/*.jpg"));
         }
 
         [Fact]

@@ -55,6 +55,14 @@ namespace CameraEnhanced.Tests
             Assert.Contains("message: 成功保存了 2 张照片", Do("appbar 全部保存"));
             Do("ok");
             Assert.Equal(2, Library().Length);
+
+            // A library that refuses the picture: its error shows, and the app bar comes back.
+            System.Environment.SetEnvironmentVariable("PHONE_PICTURES", Library()[0]);
+            string saved = Do("appbar 全部保存");
+            Assert.Contains("message: ", saved);
+            Assert.DoesNotContain("成功", saved);
+            Do("ok");
+            Assert.Contains("appbar: [编辑]", Show());
         }
 
         [Fact]
