@@ -163,15 +163,7 @@ namespace CameraEnhanced
                 prog.IsVisible = true;
                 ApplicationBar.IsVisible = false;
 
-                // A failed export shows its error, and the bar and the indicator come back.
-                try
-                {
-                    file.exportOneAlbum("one");
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show(ex.Message);
-                }
+                file.exportOneAlbum("one");
                 prog.IsVisible = false;
                 ApplicationBar.IsVisible = true;
             }

@@ -290,16 +290,8 @@ namespace CameraEnhanced
             prog.IsVisible = true;
             ApplicationBar.IsVisible = false;
 
-            // Runs on the UI thread and returns only after every large* file has been exported. A
-            // failed export shows its error.
-            try
-            {
-                file.exportOneAlbum("one");
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
+            // Runs on the UI thread and returns only after every large* file has been exported.
+            file.exportOneAlbum("one");
 
             prog.IsVisible = false;
             ApplicationBar.IsVisible = true;
@@ -434,7 +426,7 @@ namespace CameraEnhanced
         
         /// <summary>
         /// Exports every large*.jpg in the root. An exception from one export leaves the loop, so
-        /// no success message is shown; it reaches the caller.
+        /// no success message is shown; its error is shown instead.
         /// </summary>
         public static void exportOneAlbum(string Albumname)
         {
@@ -445,10 +437,17 @@ namespace CameraEnhanced
 
             int count = 0;
 
-            foreach (string file in fileNames)
+            try
             {
-                exportonePicture(file);
-                count++;
+                foreach (string file in fileNames)
+                {
+                    exportonePicture(file);
+                    count++;
+                }
+            }
+            catch (Exception e)
+            {
+                ShowMessage(e.Message);
             }
             // This check holds whenever every export returns normally; with zero files the message
             // reports 0.
