@@ -698,12 +698,12 @@ namespace CameraEnhanced
                     // Tap focus and face detection both take this path.
                     pumpARGBFrames = false;
 
-                    int enabledsenconds=1;
+                    int delaySeconds=1;
                     if (userSettings.Contains("faceyanshiTime"))
                     {
-                        enabledsenconds = (userSettings["faceyanshiTime"] as dataSenconds).data;
+                        delaySeconds = (userSettings["faceyanshiTime"] as dataSenconds).data;
                     }
-                    yanshiPai(enabledsenconds);
+                    yanshiPai(delaySeconds);
 
                 }
                 catch (Exception focusError)
@@ -796,19 +796,19 @@ namespace CameraEnhanced
         /// <summary>
         /// 延时拍实现
         /// </summary>
-        /// <param name="sencond"></param>
-        private void yanshiPai(int sencond)
+        /// <param name="seconds"></param>
+        private void yanshiPai(int seconds)
         {
             // A delay of zero or less captures at once. Otherwise the countdown is set up on the
             // UI thread, because this method is also called from camera events.
-            if (sencond > 0)
+            if (seconds > 0)
             {
                 Deployment.Current.Dispatcher.BeginInvoke(delegate()
                 {
                     timerShut = true;
                     yanshiTimeText.Visibility = System.Windows.Visibility.Visible;
-                    yanshiTimeText.Text = Convert.ToString(sencond);
-                    temptimer = sencond;
+                    yanshiTimeText.Text = Convert.ToString(seconds);
+                    countdown = seconds;
                     DispatcherTimer tmr = new DispatcherTimer();
                     tmr.Interval = TimeSpan.FromSeconds(1);
                     tmr.Tick += new EventHandler(tmr_Tick);
@@ -820,9 +820,9 @@ namespace CameraEnhanced
                 CapturePhoto();
             }
         }
-        private int temptimer;
+        private int countdown;
         /// <summary>
-        /// Countdown for yanshiPai. temptimer starts at the chosen seconds, and the first tick
+        /// Countdown for yanshiPai. countdown starts at the chosen seconds, and the first tick
         /// shows that same number again. With 3 seconds the ticks show 3, 2, 1, and the fourth
         /// tick, about 4 s after the start, captures. Once updateButtonOn has cleared timerShut,
         /// the timer stops itself on its next tick without shooting.
@@ -837,12 +837,12 @@ namespace CameraEnhanced
             }
             else
             {
-                if (temptimer > 0)
+                if (countdown > 0)
                 {
-                    yanshiTimeText.Text = Convert.ToString(temptimer);
+                    yanshiTimeText.Text = Convert.ToString(countdown);
                     playSound("Sounds/Button42.wav");
                 }
-                else if (temptimer == 0)
+                else if (countdown == 0)
                 {
                     pumpARGBFrames = false;
                     CapturePhoto();
@@ -850,7 +850,7 @@ namespace CameraEnhanced
                     tmr.Stop();
                     yanshiTimeText.Visibility = Visibility.Collapsed;
                 }
-                temptimer--;
+                countdown--;
             }
 
         }
@@ -1440,16 +1440,16 @@ namespace CameraEnhanced
         private void TimerShutter_Click()
         {
             updateButtonOff();
-            int enabledsenconds;
+            int delaySeconds;
             if (userSettings.Contains("yanshiTime"))
             {
-                enabledsenconds = (userSettings["yanshiTime"] as dataSenconds).data;
+                delaySeconds = (userSettings["yanshiTime"] as dataSenconds).data;
             }
             else {
                 // 5 seconds when no delay is stored.
-                enabledsenconds = 5;
+                delaySeconds = 5;
             }
-            yanshiPai(enabledsenconds);
+            yanshiPai(delaySeconds);
         }
 
         private void GallaryView_Click(object sender, RoutedEventArgs e)

@@ -109,24 +109,24 @@ namespace CameraEnhanced
             ApplicationBar = new ApplicationBar();
             ApplicationBar.IsMenuEnabled = true;
             ApplicationBar.IsVisible = true;
-            ApplicationBarIconButton addnew = new ApplicationBarIconButton(new Uri("/Images/appbar.save.rest.png", UriKind.Relative));
-            addnew.Text = "保存";
-            addnew.Click += new EventHandler(addnew_Click);
-            addnew.IsEnabled = true;
+            ApplicationBarIconButton save = new ApplicationBarIconButton(new Uri("/Images/appbar.save.rest.png", UriKind.Relative));
+            save.Text = "保存";
+            save.Click += new EventHandler(save_Click);
+            save.IsEnabled = true;
             ApplicationBarIconButton delete = new ApplicationBarIconButton(new Uri("/Images/appbar.delete.rest.png", UriKind.Relative));
             delete.Text = "删除";
             delete.Click += new EventHandler(delete_Click);
             delete.IsEnabled = true;
-            ApplicationBarMenuItem delete1 = new ApplicationBarMenuItem();
-            delete1.Text = "全部删除";
-            delete1.Click += new EventHandler(deleteallmenu_Click);
-            ApplicationBarMenuItem save = new ApplicationBarMenuItem();
-            save.Text = "全部保存";
-            save.Click += new EventHandler(Savemenu_Click);
-            ApplicationBar.Buttons.Add(addnew);
+            ApplicationBarMenuItem menudeleteall = new ApplicationBarMenuItem();
+            menudeleteall.Text = "全部删除";
+            menudeleteall.Click += new EventHandler(deleteallmenu_Click);
+            ApplicationBarMenuItem menusaveall = new ApplicationBarMenuItem();
+            menusaveall.Text = "全部保存";
+            menusaveall.Click += new EventHandler(Savemenu_Click);
+            ApplicationBar.Buttons.Add(save);
             ApplicationBar.Buttons.Add(delete);
-            ApplicationBar.MenuItems.Add(save);
-            ApplicationBar.MenuItems.Add(delete1);
+            ApplicationBar.MenuItems.Add(menusaveall);
+            ApplicationBar.MenuItems.Add(menudeleteall);
         }
         /// <summary>
         /// 全部删除菜单实现
@@ -182,11 +182,11 @@ namespace CameraEnhanced
                 {
                     prog.IsVisible = true;
                     //遍历选择的图片并删除
-                    foreach (ItemViewImages index in dataSource)
+                    foreach (ItemViewImages item in dataSource)
                     {
-                        if (index.isCheck)
+                        if (item.isCheck)
                         {
-                            file.deleteonepicture("one", index.Text);
+                            file.deleteonepicture("one", item.Text);
                         }
                     }
                     // Runs once after all checked pictures are deleted and before the list is
@@ -194,18 +194,18 @@ namespace CameraEnhanced
                     file.consistencyCheck("all");
                     //重新初始化dataSource
                     {
-                        ObservableCollection<ItemViewImages> result1 = new ObservableCollection<ItemViewImages>();
+                        ObservableCollection<ItemViewImages> kept = new ObservableCollection<ItemViewImages>();
                         // The photos that stay are copied into a new collection rather than
                         // removed inside the foreach. Removing them there would throw, because the
                         // collection is being enumerated.
-                        foreach (ItemViewImages index in dataSource)
+                        foreach (ItemViewImages item in dataSource)
                         {
-                            if (!(index.isCheck))
+                            if (!(item.isCheck))
                             {
-                                result1.Add(index);
+                                kept.Add(item);
                             }
                         }
-                        dataSource = result1;
+                        dataSource = kept;
                         // The list must be rebound, since it still points to the old collection.
                         photolist.ItemsSource = dataSource;
                     }
@@ -221,7 +221,7 @@ namespace CameraEnhanced
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void addnew_Click(object sender, EventArgs e)
+        private void save_Click(object sender, EventArgs e)
         {
            
                 prog.IsVisible = true;
@@ -230,12 +230,12 @@ namespace CameraEnhanced
                 // are kept after saving. A failed export shows its error instead.
                 try
                 {
-                    foreach (ItemViewImages index in dataSource)
+                    foreach (ItemViewImages item in dataSource)
                     {
-                        if (index.isCheck)
+                        if (item.isCheck)
                         {
                         
-                            file.exportonePicture(index.Text);
+                            file.exportonePicture(item.Text);
                         }
                     }
                     MessageBox.Show("成功保存到系统相册中");

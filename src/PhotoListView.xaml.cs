@@ -225,9 +225,9 @@ namespace CameraEnhanced
                 IsVisible = true
             };
 
-            ApplicationBarIconButton cancelbar = new ApplicationBarIconButton(new Uri("Images/appbar.edit.rest.png", UriKind.Relative));
-            cancelbar.Text = "编辑";
-            cancelbar.Click += cancelbar_Click;
+            ApplicationBarIconButton editbar = new ApplicationBarIconButton(new Uri("Images/appbar.edit.rest.png", UriKind.Relative));
+            editbar.Text = "编辑";
+            editbar.Click += editbar_Click;
 
             ApplicationBarMenuItem menudeleteall = new ApplicationBarMenuItem();
             menudeleteall.Text = "全部删除";
@@ -241,7 +241,7 @@ namespace CameraEnhanced
             // buttons or menu items.
             if (dataSource.Count > 0)
             {
-                ApplicationBar.Buttons.Add(cancelbar);
+                ApplicationBar.Buttons.Add(editbar);
                 ApplicationBar.MenuItems.Add(menusaveall);
                 ApplicationBar.MenuItems.Add(menudeleteall);
             }
@@ -253,7 +253,7 @@ namespace CameraEnhanced
         /// Opens the edit page. The progress indicator and the bar stay hidden here; returning
         /// triggers OnNavigatedTo, whose reload builds a new visible bar.
         /// </summary>
-        void cancelbar_Click(object sender, EventArgs e)
+        void editbar_Click(object sender, EventArgs e)
         {
             prog.IsVisible = true;
             ApplicationBar.IsVisible = false;
