@@ -884,8 +884,7 @@ namespace CameraEnhanced
         /// </summary>
         void initCanves()
         {
-            Canvas myCanvas = canvas;
-            TranslateTransform canvasTransform = myCanvas.RenderTransform as TranslateTransform;
+            TranslateTransform canvasTransform = canvas.RenderTransform as TranslateTransform;
             // −604 shows the mode list, the resting position.
             canvasTransform.X = -604;
         }
@@ -1140,7 +1139,7 @@ namespace CameraEnhanced
             currentResIndex = (currentResIndex + 1) % n;
             // Size.Width and Height are doubles, so the label gives the pixel count in units of
             // 1024×1024 with one decimal. For example, 2592×1944 gives "(4.8M)".
-            resText.Text = string.Format("{0}x{1}({2}M)", s.Width, s.Height, Convert.ToDouble((s.Width * s.Height) / (1024 * 1024)).ToString("0.0"));
+            resText.Text = string.Format("{0}x{1}({2}M)", s.Width, s.Height, ((s.Width * s.Height) / (1024 * 1024)).ToString("0.0"));
             SizeButtonMinus.IsEnabled = true;
             sizeimagePlus.Opacity = 1;
             SizeButtonPlus.IsEnabled = true;
@@ -1200,7 +1199,7 @@ namespace CameraEnhanced
             }
             finally
             {
-                resText.Text = string.Format("{0}x{1}({2}M)", cam.Resolution.Width, cam.Resolution.Height, Convert.ToDouble((cam.Resolution.Width * cam.Resolution.Height) / (1024 * 1024)).ToString("0.0"));
+                resText.Text = string.Format("{0}x{1}({2}M)", cam.Resolution.Width, cam.Resolution.Height, ((cam.Resolution.Width * cam.Resolution.Height) / (1024 * 1024)).ToString("0.0"));
             }
             if (cam.FlashMode == FlashMode.On)
             {
@@ -1259,7 +1258,7 @@ namespace CameraEnhanced
                     SizeButtonMinus.IsEnabled = false;
                     sizeimageMinus.Opacity = 0.3;
                 }
-                resText.Text = string.Format("{0}x{1}({2}M)", cam.Resolution.Width, cam.Resolution.Height, Convert.ToDouble((cam.Resolution.Width * cam.Resolution.Height) / (1024 * 1024)).ToString("0.0"));
+                resText.Text = string.Format("{0}x{1}({2}M)", cam.Resolution.Width, cam.Resolution.Height, ((cam.Resolution.Width * cam.Resolution.Height) / (1024 * 1024)).ToString("0.0"));
             }
 
         }
@@ -1393,8 +1392,7 @@ namespace CameraEnhanced
             // Makes OnGestureCompleted skip its next completion, so that the gesture ending with
             // this tap does not move the canvas again.
             GestureMove = false;
-            Canvas myCanvas = canvas;
-            TranslateTransform canvasTransform = myCanvas.RenderTransform as TranslateTransform;
+            TranslateTransform canvasTransform = canvas.RenderTransform as TranslateTransform;
             if (canvasTransform.X == -604)
             {
                 canvasTransform.X = -960;

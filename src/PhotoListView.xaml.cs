@@ -114,8 +114,6 @@ namespace CameraEnhanced
                     {
                         if (fileNames.Length > 0)
                         {
-                            string fileName;
-
                             foreach (string file in fileNames)
                             {
                                 // Stops at the first file for which no more than 40,000,000 bytes
@@ -124,9 +122,7 @@ namespace CameraEnhanced
                                 // breaks.
                                 if ((DeviceStatus.ApplicationMemoryUsageLimit - DeviceStatus.ApplicationCurrentMemoryUsage) > 40000000)
                                 {
-                                    fileName = file;
-
-                                    using (var fs = isoStore2.OpenFile(fileName, FileMode.Open, FileAccess.Read))
+                                    using (var fs = isoStore2.OpenFile(file, FileMode.Open, FileAccess.Read))
                                     {
                                         var src = new BitmapImage();
                                         src.SetSource(fs);
@@ -135,7 +131,7 @@ namespace CameraEnhanced
                                         // LineSix is the image that the item template binds to.
                                         var newPhotoItem = new ItemViewImages()
                                         {
-                                            LineOne = fileName,
+                                            LineOne = file,
                                             Text = file,
                                             LineSix = src
                                         };
@@ -184,16 +180,14 @@ namespace CameraEnhanced
                 {
                     if ((DeviceStatus.ApplicationMemoryUsageLimit - DeviceStatus.ApplicationCurrentMemoryUsage) > 30000000)
                     {
-                        string strfilename = file;
-
-                        System.IO.Stream myStream = isoStore2.OpenFile(strfilename, FileMode.Open, FileAccess.Read);
+                        System.IO.Stream myStream = isoStore2.OpenFile(file, FileMode.Open, FileAccess.Read);
 
                         var src = new BitmapImage();
                         src.SetSource(myStream);
 
                         ItemViewImages newPhotoItem = new ItemViewImages()
                         {
-                            LineOne = strfilename,
+                            LineOne = file,
                             Text = file,
                             LineSix = src
                         };
@@ -543,9 +537,7 @@ namespace CameraEnhanced
         {
             try
             {
-                string FileName1 = filename;
-
-                DeleteFile(FileName1);
+                DeleteFile(filename);
 
                 string smallfilename = getfilename(filename);
 
@@ -596,13 +588,12 @@ namespace CameraEnhanced
             // Runs consistencyCheck on every top-level directory except Shared, Videos and Files.
             IsolatedStorageFile isFile = IsolatedStorageFile.GetUserStoreForApplication();
             string[] albums = isFile.GetDirectoryNames();
-            albums = isFile.GetDirectoryNames();
             isFile.Dispose();
             if (albums.Length > 0)
             {
                 foreach (var album in albums)
                 {
-                    if (album.ToString() != "Shared" && album.ToString() != "Videos" && album.ToString() != "Files")
+                    if (album != "Shared" && album != "Videos" && album != "Files")
                     {
                         consistencyCheck(album);
                     }
